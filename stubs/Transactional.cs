@@ -49,7 +49,7 @@ namespace Sage.Diagnostics
     {
         public static void LogException(Exception ex)
         {
-            Trace.TraceError("{0}: {1}", ex.GetType().FullName, ex);
+            Trace.TraceError(ex.ToString());
         }
     }
 }
