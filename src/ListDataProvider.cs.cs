@@ -347,8 +347,7 @@ namespace Sage.Windows.Forms.CRE.Shared
 		/// </summary>
 		public virtual System.Data.DataRow GetRow(object value)
 		{
-			// Null, DBNull and empty values never match. Any other non-string value makes the cast
-			// below throw.
+			// Null, DBNull and empty values never match. Any other value is compared as its text.
 			if (value == null || value.GetType() == typeof(DBNull) ||
 				value.ToString() == string.Empty)
 			{
@@ -357,7 +356,7 @@ namespace Sage.Windows.Forms.CRE.Shared
 
 			// Searches the unfiltered rows, so a stored value still resolves when the current
 			// filter excludes it.
-			return FindExactMatch((string)value, DefaultValueMember, UnfilteredGridDataSource);
+			return FindExactMatch(value.ToString(), DefaultValueMember, UnfilteredGridDataSource);
 		}
 
 		/// <summary>
@@ -565,10 +564,9 @@ namespace Sage.Windows.Forms.CRE.Shared
 			foreach (string tableName in allTableNames)
 			{
 				IMetaDataTable mdt = _metaDataLoader.GetMetaData(tableName, MetaDataLoader.ConnectionType.Accounting);
-				// Stops searching entirely at the first table without metadata, so any later
-				// tables in the list are never consulted.
+				// A table without metadata is skipped, so later tables in the list are still searched.
 				if (mdt == null)
-					break;
+					continue;
 
 				df = mdt[fieldname];
 				if (df != null)
@@ -607,7 +605,8 @@ namespace Sage.Windows.Forms.CRE.Shared
 		/// </summary>
 		public virtual void Requery()
 		{
-			// Only the filtered table is refetched. The unfiltered cache keeps its first result.
+			// The unfiltered cache is dropped too, so GetRow sees the new rows.
+			_unfilteredDataTable = null;
 			GetData();
 
 			if (DataSourceRequeriedHandler != null)

@@ -91,8 +91,8 @@ namespace Sage.Windows.Forms.CRE.Shared
             {
                 ds = (DataSet)ws.GetValue(sDataSetName);
                 // When the cached data set lacks the table, ds is kept and sent as input, so the
-                // service can add the table to it.
-                if (ds.Tables.Contains(sDataTableName))
+                // service can add the table to it. A null cached set is fetched again.
+                if (ds != null && ds.Tables.Contains(sDataTableName))
                 {
                     return ds.Tables[sDataTableName];
                 }

@@ -156,6 +156,7 @@ namespace Sage.Windows.Forms.CRE.Shared
                         // List of conditions that are expected normal business activity:
                         case tsErrorCodes.tsCannotLock:
                         case tsErrorCodes.tsTransactionDeadlock:
+                            bCanHandle = true;
                             break;
 
                         // List of conditions that are avoidable errors.  These conditions
@@ -164,7 +165,6 @@ namespace Sage.Windows.Forms.CRE.Shared
                         // to hit and, are thus, unavoidable and require a maintenance update
                         // to remove.
                         default:
-                            bCanHandle = true;
                             break;
                     }
 

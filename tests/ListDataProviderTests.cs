@@ -111,6 +111,12 @@ namespace Sage.Windows.Forms.CRE.Shared.Tests
             Assert.Null(provider.GetRow(null));
             Assert.Null(provider.GetRow(""));
             Assert.Null(provider.GetRowByDisplayMember(null));
+
+            ListDataProvider formats = new ListDataProvider();
+            formats.Command = "Accounting:Formats";
+            formats.ReturnTableName = "Formats";
+            formats.ValueMember = "CorrespondenceCode";
+            Assert.Equal("##-###", formats.GetRow(1)["Mask"]);
         }
 
         [Fact]
@@ -129,9 +135,11 @@ namespace Sage.Windows.Forms.CRE.Shared.Tests
             provider.Command = "Accounting:Departments";
             provider.ReturnTableName = "Departments";
             provider.InputParams["Region"] = "East";
+            provider.ValueMember = "DepartmentCode";
             int requeried = 0;
             provider.DataSourceRequeried += delegate { requeried++; };
             Assert.Empty(provider.GridDataSource.Rows);
+            Assert.Null(provider.GetRow("D40"));
 
             DataTable saved = provider.GridDataSource.Clone();
             saved.Rows.Add("D40", "Logistics", "East");
@@ -140,6 +148,7 @@ namespace Sage.Windows.Forms.CRE.Shared.Tests
 
             Assert.Equal(new[] { "D40" }, Column(provider.GridDataSource, "DepartmentCode"));
             Assert.Equal(1, requeried);
+            Assert.Equal("Logistics", provider.GetRow("D40")["Name"]);
         }
     }
 }

@@ -41,6 +41,9 @@ namespace Sage.Windows.Forms.CRE.Shared.Tests
 
             Assert.Same(setup, roles.DataSet);
             Assert.Equal(2, roles.Rows.Count);
+
+            ws.SetValue("Security", null);
+            Assert.Equal(2, SharedDataHelpers.RetrieveDataTable(ws, "Security", "Accounting:Users", "Users").Rows.Count);
         }
 
         [Fact]

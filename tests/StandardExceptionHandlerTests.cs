@@ -36,25 +36,26 @@ namespace Sage.Windows.Forms.CRE.Shared.Tests
         public void DataLayerErrorsAreShownInTheTextsOfTheResources()
         {
             Assert.Equal(new[] { "The Post operation could not be completed for invoice 7.\n\nLocked out." },
-                Handle(new TSMarshalDataException("Locked out.", "Post", "invoice 7", tsErrorCodes.tsGeneralError)).Texts);
+                Handle(new TSMarshalDataException("Locked out.", "Post", "invoice 7", tsErrorCodes.tsCannotLock)).Texts);
             Assert.Equal(new[] { "The Post operation could not be completed.\n\nLocked out." },
-                Handle(new TSMarshalDataException("Locked out.", "Post", "", tsErrorCodes.tsGeneralError)).Texts);
+                Handle(new TSMarshalDataException("Locked out.", "Post", "", tsErrorCodes.tsCannotLock)).Texts);
             Assert.Equal(new[] { "Locked out." },
-                Handle(new TSMarshalDataException("Locked out.", null, "invoice 7", tsErrorCodes.tsGeneralError)).Texts);
+                Handle(new TSMarshalDataException("Locked out.", null, "invoice 7", tsErrorCodes.tsCannotLock)).Texts);
         }
 
         [Fact]
-        public void LockAndDeadlockAreNotShownButLogged()
+        public void OnlyLockAndDeadlockOfTheDataLayerAreShownAndTheRestLogged()
         {
-            foreach (tsErrorCodes code in new[] { tsErrorCodes.tsCannotLock, tsErrorCodes.tsTransactionDeadlock })
-            {
-                Shown shown = Handle(new TSMarshalDataException("Busy.", "Post", "", code));
+            Shown shown = Handle(new TSMarshalDataException("Busy.", null, "", tsErrorCodes.tsTransactionDeadlock));
+            Assert.True(_handled);
+            Assert.Equal(new[] { "Busy." }, shown.Texts);
+            Assert.DoesNotContain(" Error: ", shown.Trace);
 
-                Assert.False(_handled);
-                Assert.Empty(shown.Texts);
-                Assert.Contains("StandardExceptionHandler: unhandled exception", shown.Trace);
-                Assert.Contains(" Error: 0 : Sage.Data.CRE.Transactional.TSMarshalDataException: Busy.", shown.Trace);
-            }
+            shown = Handle(new TSMarshalDataException("Bad key.", "Post", "", tsErrorCodes.tsGeneralError));
+            Assert.False(_handled);
+            Assert.Empty(shown.Texts);
+            Assert.Contains("StandardExceptionHandler: unhandled exception", shown.Trace);
+            Assert.Contains(" Error: 0 : Sage.Data.CRE.Transactional.TSMarshalDataException: Bad key.", shown.Trace);
         }
 
         [Fact]
